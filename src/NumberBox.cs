@@ -42,6 +42,7 @@ namespace SBoxTool
             InputMethod.SetIsInputMethodEnabled(this, false);
             // Filtering happens at KeyDown, so text set in code bypasses it.
             this.KeyDown += Tbxnumber_KeyDown;
+            this.IsKeyboardFocusWithinChanged += Tbxnumber_IsKeyboardFocusWithinChanged;
         }
 
         private void Tbxnumber_IsKeyboardFocusWithinChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -33,6 +33,7 @@ namespace SBoxTool.UI
         {
             InitializeComponent();
             LanguangeHint();
+            this.lbCreatTime.Content = System.IO.File.GetLastWriteTime(System.Reflection.Assembly.GetExecutingAssembly().Location).ToString("yyyy-MM-dd HH:mm:ss");
 
         }
 
