@@ -36,12 +36,13 @@ namespace SBoxTool
 
         private void Tbxnumber_KeyDown(object sender, KeyEventArgs e)
         {
-            // NumberBox's digits and minus keys, plus both decimal point keys.
+            // NumberBox's digits and minus keys, plus both decimal point keys, without Shift.
             if ((e.Key < Key.D0 || e.Key > Key.D9) && (e.Key < Key.NumPad0 || e.Key > Key.NumPad9)
                 && e.Key != Key.OemMinus
                 && e.Key != Key.Subtract
                 && e.Key != Key.OemPeriod
-                && e.Key != Key.Decimal)
+                && e.Key != Key.Decimal
+                || Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
             {
                 e.Handled = true;
             }

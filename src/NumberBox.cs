@@ -60,10 +60,11 @@ namespace SBoxTool
         private void Tbxnumber_KeyDown(object sender, KeyEventArgs e)
         {
             // Both the top-row digits and the numeric keypad are accepted, as are the two minus
-            // keys. Any other key is marked handled.
+            // keys, without Shift, which turns them into symbols. Any other key is marked handled.
             if ((e.Key < Key.D0 || e.Key > Key.D9) && (e.Key < Key.NumPad0 || e.Key > Key.NumPad9)
                 && e.Key != Key.OemMinus
-                && e.Key != Key.Subtract)
+                && e.Key != Key.Subtract
+                || Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
             {
                 e.Handled = true;
             }

@@ -166,6 +166,8 @@ namespace SBoxTool
                     read = Modbus.Init.Read("10100", 53);
                 else if (idNum == 2)
                     read = Modbus.Init.Read("10200", 53);
+                if (read.IsSuccess == false)
+                    throw new Exception(read.Message);
 
                 // Each slot starts with a big-endian two-byte length. For an X point the next two
                 // bytes are the send count or period, and the code starts four bytes in: 00 03 00
@@ -202,6 +204,8 @@ namespace SBoxTool
                     read = Modbus.Init.Read("11100", 53);
                 else if (idNum == 2)
                     read = Modbus.Init.Read("11200", 53);
+                if (read.IsSuccess == false)
+                    throw new Exception(read.Message);
 
                 byte[] read_ = read.Content;
                 // For a Y point only the third slot carries a time, so the first two codes start

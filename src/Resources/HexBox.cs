@@ -23,8 +23,8 @@ namespace SBoxTool.Resources
             try
             {
                 // Marks that a key was typed, so TextChanged moves the caret past an inserted
-                // separator.
-                IsIncIndex = true;
+                // separator. Delete removes text after the caret, so the caret stays.
+                IsIncIndex = e.Key != Key.Delete;
                 if (e.Key == Key.Back)
                 {
                     int iStart = this.SelectionStart;
@@ -66,8 +66,8 @@ namespace SBoxTool.Resources
                 int index = this.SelectionStart;
                 if (text.Length >= 2)
                 {
-                    // A caret on a multiple of three lands on a new separator and is moved one
-                    // place past it.
+                    // After a typed key, a caret on a multiple of three lands on a new separator
+                    // and is moved one place past it; the mark is then cleared.
                     if (index % 3 == 0 && IsIncIndex) index++;
                     for (int i = 2; i < text.Length; i += 3)
                     {
@@ -82,6 +82,7 @@ namespace SBoxTool.Resources
                     this.Text = text;
                     this.SelectionStart = index;
                 }
+                IsIncIndex = false;
             }
             catch (Exception )
             {

@@ -175,8 +175,17 @@ namespace SBoxTool.UI
                 UpdateSerial.DataBits = 8;
                 UpdateSerial.StopBits = StopBits.One;
                 UpdateSerial.Parity = Parity.Even;
-                UpdateSerial.PortName = PortName;
-                UpdateSerial.Open();
+                try
+                {
+                    UpdateSerial.PortName = PortName;
+                    UpdateSerial.Open();
+                }
+                catch (Exception ex)
+                {
+                    // The port stays closed, so a started update fails with a message. The hint is
+                    // shown after the layout pass that raises this event.
+                    this.Dispatcher.BeginInvoke(new Action(() => MsgHint.Show(MLanguage.Switch("打开升级串口失败：\r\n", "Failed to open the update serial port:\r\n") + ex.Message)));
+                }
 
             }
             else
@@ -195,15 +204,25 @@ namespace SBoxTool.UI
                 Init = new ModbusRtu(1);
                 Init.AddressStartWithZero = true;
                 Init.ReceiveTimeout = 1000;
-                Init.SerialPortInni(sp =>
+                try
                 {
-                    sp.PortName = PortName;
-                    sp.BaudRate = 19200;
-                    sp.DataBits = 8;
-                    sp.StopBits = StopBits.One;
-                    sp.Parity = Parity.Even;
-                });
-                Init.Open();
+                    Init.SerialPortInni(sp =>
+                    {
+                        sp.PortName = PortName;
+                        sp.BaudRate = 19200;
+                        sp.DataBits = 8;
+                        sp.StopBits = StopBits.One;
+                        sp.Parity = Parity.Even;
+                    });
+                    Init.Open();
+                }
+                catch (Exception ex)
+                {
+                    // The register connection stays closed: the base info page shows the port as
+                    // closed, so the user can open it again.
+                    S01BaseInfo.IsOpen = false;
+                    this.Dispatcher.BeginInvoke(new Action(() => MsgHint.Show(MLanguage.Switch("打开串口失败：\r\n", "Failed to open the serial port:\r\n") + ex.Message)));
+                }
             }
         }
     }
