@@ -218,8 +218,9 @@ namespace SBoxTool.UI
                 }
                 catch (Exception ex)
                 {
-                    // The register connection stays closed: the base info page shows the port as
-                    // closed, so the user can open it again.
+                    // As a failed open on the base info page does: no connection, and the port
+                    // shown as closed, so the user can open it again.
+                    Init = null;
                     S01BaseInfo.IsOpen = false;
                     this.Dispatcher.BeginInvoke(new Action(() => MsgHint.Show(MLanguage.Switch("打开串口失败：\r\n", "Failed to open the serial port:\r\n") + ex.Message)));
                 }
