@@ -44,27 +44,27 @@ namespace SBoxTool
             if (MLanguage.IsChinese)
             {
                 this.lbDevInfo.Content = "SBox配置工具";
-                this.lbtipBaseset.Content = "基本信息";
-                this.lbBasesetCn.Content = "基本\r\n信息";
-                this.lbtipData.Content = "串口参数";
-                this.lbData.Content = "串口\r\n参数";
-                this.lbmenuRemote.Content = "射频参数";
-                this.lbRemote.Content = "射频\r\n参数";
-                  this.lbmenuSys.Content = "指令配置";
-                this.lbSysSet.Content = "指令\r\n配置";
+                this.lbtipBaseInfo.Content = "基本信息";
+                this.lbBaseInfo.Content = "基本\r\n信息";
+                this.lbtipSerial.Content = "串口参数";
+                this.lbSerial.Content = "串口\r\n参数";
+                this.lbtipRFParam.Content = "射频参数";
+                this.lbRFParam.Content = "射频\r\n参数";
+                  this.lbtipOrder.Content = "指令配置";
+                this.lbOrder.Content = "指令\r\n配置";
 
             }
             else
             {
                 this.lbDevInfo.Content = "SBoxTool";
-                this.lbtipBaseset.Content = "BaseInfo";
-                this.lbBasesetCn.Content = "Base\r\nInfo";
-                this.lbtipData.Content = "Serial Param";
-                this.lbData.Content = "Serial\r\nParam";
-                this.lbmenuRemote.Content = "Radio-frequency param";
-                this.lbRemote.Content = "RF\r\nParam";
-                this.lbmenuSys.Content = "Order Config";
-                this.lbSysSet.Content = "Order\r\nConfig";
+                this.lbtipBaseInfo.Content = "BaseInfo";
+                this.lbBaseInfo.Content = "Base\r\nInfo";
+                this.lbtipSerial.Content = "Serial Param";
+                this.lbSerial.Content = "Serial\r\nParam";
+                this.lbtipRFParam.Content = "Radio-frequency param";
+                this.lbRFParam.Content = "RF\r\nParam";
+                this.lbtipOrder.Content = "Order Config";
+                this.lbOrder.Content = "Order\r\nConfig";
 
             }
         }
@@ -259,7 +259,7 @@ namespace SBoxTool
 
         }
 
-        private void recSet_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void recHelp_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
 
             MsgVersion version = new MsgVersion();
