@@ -69,7 +69,7 @@ namespace SBoxTool
                 
                 // Only names containing "COM" are listed; the saved text is restored afterwards so
                 // the selection survives a refresh.
-                foreach (string item in SerialPort.GetPortNames())
+                foreach (string item in ports)
                 {
                     if (item.Contains("COM")) cmbxComPort.Items.Add(item);
                 }
@@ -205,13 +205,13 @@ namespace SBoxTool
 
             // 20 registers at 1000 hold the version and 32 registers at 1020 the device ID,
             // decoded as ASCII with NUL padding removed.
-            var vffr=Modbus.Init.Read("1000", 20);
-            var ydeviceid=Modbus.Init.Read("1020",32);
-            if (vffr.Content == null || ydeviceid.Content == null) throw new Exception(MLanguage.Switch("读设备基本信息失败！", "Failed to read the basic device information!"));
+            var operateVersion = Modbus.Init.Read("1000", 20);
+            var operateDeviceId = Modbus.Init.Read("1020", 32);
+            if (operateVersion.Content == null || operateDeviceId.Content == null) throw new Exception(MLanguage.Switch("读设备基本信息失败！", "Failed to read the basic device information!"));
 
 
-            this.lbVersion.Content = Encoding.ASCII.GetString(vffr.Content).Replace("\0", "");
-            this.lbDeviceId.Text = Encoding.ASCII.GetString(ydeviceid.Content).Replace("\0", "");
+            this.lbVersion.Content = Encoding.ASCII.GetString(operateVersion.Content).Replace("\0", "");
+            this.lbDeviceId.Text = Encoding.ASCII.GetString(operateDeviceId.Content).Replace("\0", "");
         }
 
         private void btnRead_Click(object sender, RoutedEventArgs e)
