@@ -49,7 +49,7 @@ namespace SBoxTool
         {
             try
             {
-                var v = Convert.ToInt32(Text);
+                Convert.ToInt32(this.Text);
             }
             catch (Exception)
             {
