@@ -296,7 +296,7 @@ namespace SBoxTool
         {
             // The block is 106 bytes, the same size as the 53 16-bit registers read back, holding
             // three slots at offsets 0, 40 and 80. Bytes not set below stay zero.
-            byte[] pps = new byte[106];
+            byte[] block = new byte[106];
             string id = "";
             int idNum = Convert.ToInt32(SelectStr.Substring(1));
 
@@ -311,24 +311,24 @@ namespace SBoxTool
                 // keeps this between 500 and 60000, inside two bytes.
                 int time = (int)(nbxSetOnX.Number * 1000);
 
-                pps[0] = (byte)(goUp.Length / 256);
-                pps[1] = (byte)(goUp.Length % 256);
+                block[0] = (byte)(goUp.Length / 256);
+                block[1] = (byte)(goUp.Length % 256);
                 // Counts that pass FormatCheck are 0 to 100, so this high byte stays 0 for them.
-                pps[2] = (byte)(nbxGoUpX.Number / 256);
-                pps[3] = (byte)(nbxGoUpX.Number % 256);
-                Array.Copy(goUp, 0, pps, 4, goUp.Length);
+                block[2] = (byte)(nbxGoUpX.Number / 256);
+                block[3] = (byte)(nbxGoUpX.Number % 256);
+                Array.Copy(goUp, 0, block, 4, goUp.Length);
 
-                pps[40] = (byte)(goDown.Length / 256);
-                pps[41] = (byte)(goDown.Length % 256);
-                pps[42] = (byte)(nbxGoDownX.Number / 256);
-                pps[43] = (byte)(nbxGoDownX.Number % 256);
-                Array.Copy(goDown, 0, pps, 44, goDown.Length);
+                block[40] = (byte)(goDown.Length / 256);
+                block[41] = (byte)(goDown.Length % 256);
+                block[42] = (byte)(nbxGoDownX.Number / 256);
+                block[43] = (byte)(nbxGoDownX.Number % 256);
+                Array.Copy(goDown, 0, block, 44, goDown.Length);
 
-                pps[80] = (byte)(setOn.Length / 256);
-                pps[81] = (byte)(setOn.Length % 256);
-                pps[82] = (byte)(time / 256);
-                pps[83] = (byte)(time % 256);
-                Array.Copy(setOn, 0, pps, 84, setOn.Length);
+                block[80] = (byte)(setOn.Length / 256);
+                block[81] = (byte)(setOn.Length % 256);
+                block[82] = (byte)(time / 256);
+                block[83] = (byte)(time % 256);
+                Array.Copy(setOn, 0, block, 84, setOn.Length);
 
                 // 选段
                 if (idNum == 0)
@@ -347,19 +347,19 @@ namespace SBoxTool
                 byte[] onIng = HexStrToByte(hbxOnIngY.Text);
                 int time = (int)(nbxOnIngY.Number * 1000);
 
-                pps[0] = (byte)(setOn.Length / 256);
-                pps[1] = (byte)(setOn.Length % 256);
-                Array.Copy(setOn, 0, pps, 2, setOn.Length);
+                block[0] = (byte)(setOn.Length / 256);
+                block[1] = (byte)(setOn.Length % 256);
+                Array.Copy(setOn, 0, block, 2, setOn.Length);
 
-                pps[40] = (byte)(setOff.Length / 256);
-                pps[41] = (byte)(setOff.Length % 256);
-                Array.Copy(setOff, 0, pps, 42, setOff.Length);
+                block[40] = (byte)(setOff.Length / 256);
+                block[41] = (byte)(setOff.Length % 256);
+                Array.Copy(setOff, 0, block, 42, setOff.Length);
 
-                pps[80] = (byte)(onIng.Length / 256);
-                pps[81] = (byte)(onIng.Length % 256);
-                pps[82] = (byte)(time / 256);
-                pps[83] = (byte)(time % 256);
-                Array.Copy(onIng, 0, pps, 84, onIng.Length);
+                block[80] = (byte)(onIng.Length / 256);
+                block[81] = (byte)(onIng.Length % 256);
+                block[82] = (byte)(time / 256);
+                block[83] = (byte)(time % 256);
+                Array.Copy(onIng, 0, block, 84, onIng.Length);
 
                 // 选段
                 if (idNum == 0)
@@ -370,7 +370,7 @@ namespace SBoxTool
                     id = "11200";
             }
 
-            var write = Modbus.Init.Write(id, pps);
+            var write = Modbus.Init.Write(id, block);
             if (write.IsSuccess == false)
                 throw new Exception(write.Message);
         }
